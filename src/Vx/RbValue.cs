@@ -580,12 +580,17 @@ namespace RpgMakerSaveEdit.Vx
 
 		private static void WriteValue(System.IO.Stream targetStream, IPatchableRbValue value)
 		{
-			// Always writes 'i', a signed length byte and up to four little-endian bytes. Only
-			// zero uses the one-byte form. Example: 200 gives 'i' 01 C8, and -200 gives 'i' FF 38.
 			void WriteInteger(int integer)
 			{
 				targetStream.WriteByte((byte)'i');
+				WriteLong(integer);
+			}
 
+			// Writes a signed length byte and up to four little-endian bytes, as an integer
+			// follows its 'i' and a count follows its '[' or '{'. Only zero uses the one-byte
+			// form. Example: 200 gives 01 C8, and -200 gives FF 38.
+			void WriteLong(int integer)
+			{
 				if(integer == 0)
 				{
 					targetStream.WriteByte(0);
@@ -624,7 +629,7 @@ namespace RpgMakerSaveEdit.Vx
 			void WriteArray(object[] values)
 			{
 				targetStream.WriteByte((byte)'[');
-				WriteInteger(values.Length);
+				WriteLong(values.Length);
 				// Each element is cast to bool?, so the array may hold only null, true or false;
 				// any other element throws on the cast.
 				foreach(bool? item in values)
@@ -650,7 +655,7 @@ namespace RpgMakerSaveEdit.Vx
 			{
 				var pairs = items.Items.Export().ToArray();
 				targetStream.WriteByte((byte)'{');
-				WriteInteger(pairs.Length);
+				WriteLong(pairs.Length);
 				foreach (var pair in pairs)
 				{
 					WriteInteger(pair.Key);
