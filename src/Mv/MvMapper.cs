@@ -80,7 +80,7 @@ namespace RpgMakerSaveEdit.Mv
 				object[] switchData = graphEntry.Value;
 				// Create takes the array by ref and may return a different one. Putting it back
 				// into the graph makes Save write the array the switches edit.
-				var switches = RpgSwitches.Create(ref switchData, 1, switchNames);
+				var switches = RpgSwitches.Create(ref switchData, 0, switchNames);
 				graphEntry.ReplaceValue(switchData);
 				return switches;
 			}
@@ -96,8 +96,8 @@ namespace RpgMakerSaveEdit.Mv
 				object[] variableData = graphEntry.Value;
 				var variables = new List<IGameValue<int>>();
 
-				// Name i pairs with slot i, and the loop stops at the shorter array. The label
-				// counts from one, so slot 0 reads "1: name".
+				// Name i pairs with slot i, and the loop stops at the shorter array. Slot i is
+				// variable i, so the label reads "i: name".
 				for (int i = 0; i < variableNames.Length && i < variableData.Length; i++)
 				{
 					string name = variableNames[i];
@@ -114,7 +114,7 @@ namespace RpgMakerSaveEdit.Mv
 						continue;
 					}
 
-					variables.Add(new ArrayValueProxy<int>($"{i + 1}: {name}", i, variableData));
+					variables.Add(new ArrayValueProxy<int>($"{i}: {name}", i, variableData));
 				}
 
 				return variables;
@@ -140,9 +140,9 @@ namespace RpgMakerSaveEdit.Mv
 			var armors = GetItems(graph, new GameValueGrouping("Armors"), armorNames, "party", "_armors");
 
 			var retval = new List<IGameValue<int>>();
-			retval.AddRange(items.GetModel(1));
-			retval.AddRange(weapons.GetModel(1));
-			retval.AddRange(armors.GetModel(1));
+			retval.AddRange(items.GetModel(0));
+			retval.AddRange(weapons.GetModel(0));
+			retval.AddRange(armors.GetModel(0));
 
 			return retval;
 		}
@@ -150,11 +150,10 @@ namespace RpgMakerSaveEdit.Mv
 		public static string[] GetItemNames(object[] graph)
 		{
 			var retval = new List<string>();
-			// Non-object entries are dropped, so the result can be shorter than graph and
-			// positions shift.
-			foreach (Dictionary<string, object> item in graph.OfType<Dictionary<string, object>>())
+			// Position i is id i, so a non-object entry, such as the null at 0, gets a null name.
+			foreach (object item in graph)
 			{
-				retval.Add(item["name"] as string);
+				retval.Add((item as Dictionary<string, object>)?["name"] as string);
 			}
 
 			return retval.ToArray();
