@@ -22,7 +22,7 @@ namespace RpgMakerSaveEdit
 
             for (var i = 0; i < switches.Length; i++)
             {
-                var switchName = switchNames[i];
+                var switchName = i < switchNames.Length ? switchNames[i] : null;
                 // Unnamed switches get no proxy, and a null slot in them stays null.
                 if (string.IsNullOrEmpty(switchName))
                     continue;

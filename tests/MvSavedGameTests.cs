@@ -163,6 +163,10 @@ namespace RpgMakerSaveEdit.Tests
 
             Assert.Equal(new[] { "1: Coins" }, variables.Select(v => v.Name));
             Assert.Empty(MvMapper.GetSwitches(graph, "", "Door open"));
+
+            // A save may hold more switches than the game names.
+            graph["switches"] = new Dictionary<string, object> { ["_data"] = new object[] { null, true, false } };
+            Assert.Equal(new[] { "1: Door open" }, MvMapper.GetSwitches(graph, "", "Door open").Select(v => v.Name));
         }
     }
 }
