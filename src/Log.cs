@@ -7,10 +7,12 @@ namespace RpgMakerSaveEdit
         public static void LogException(object exceptionObject)
         {
             // Written under the ".NET Runtime" source with event id 1026.
-            var eventLog = new EventLog("Application", ".", ".NET Runtime");
-            try
-            { eventLog.WriteEntry(exceptionObject.ToString(), EventLogEntryType.Error, 1026); }
-            catch { }
+            using (var eventLog = new EventLog("Application", ".", ".NET Runtime"))
+            {
+                try
+                { eventLog.WriteEntry(exceptionObject.ToString(), EventLogEntryType.Error, 1026); }
+                catch { }
+            }
         }
     }
 }

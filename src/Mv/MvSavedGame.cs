@@ -34,11 +34,19 @@ namespace RpgMakerSaveEdit.Mv
 		public static MvSavedGame Create(IFile file)
 		{
 			var stream = file.OpenReadWrite();
+			try
+			{
+				object graph = ReadSaveFile(stream);
+				List<IGameValue<int>> mappings = MvMapper.GetMappings(graph);
 
-			object graph = ReadSaveFile(stream);
-			List<IGameValue<int>> mappings = MvMapper.GetMappings(graph);
-
-			return new MvSavedGame(file, stream, graph, mappings);
+				return new MvSavedGame(file, stream, graph, mappings);
+			}
+			catch
+			{
+				// A save that can't be read gives no game to dispose the stream.
+				stream.Dispose();
+				throw;
+			}
 		}
 
 		public override void Save()

@@ -21,7 +21,15 @@ namespace RpgMakerSaveEdit.Vx
 		public static new VxAceSavedGame Create(IFile file)
 		{
 			var stream = file.OpenReadWrite();
-			return new VxAceSavedGame(file, stream, VxAceMapper.SkipHeader(ReadFile(stream)));
+			try
+			{
+				return new VxAceSavedGame(file, stream, VxAceMapper.SkipHeader(ReadFile(stream)));
+			}
+			catch
+			{
+				stream.Dispose();
+				throw;
+			}
 		}
 
 		protected override IDirectory GetDataDirectory()

@@ -41,7 +41,15 @@ namespace RpgMakerSaveEdit.Vx
 		public static new VxSavedGame Create(IFile file)
 		{
 			var stream = file.OpenReadWrite();
-			return new VxSavedGame(file, stream, ReadFile(stream));
+			try
+			{
+				return new VxSavedGame(file, stream, ReadFile(stream));
+			}
+			catch
+			{
+				stream.Dispose();
+				throw;
+			}
 		}
 
 		public override void Save()
