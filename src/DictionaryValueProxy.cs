@@ -56,10 +56,8 @@ namespace RpgMakerSaveEdit
         /// </summary>
         public override TValue Value
         {
-            // Going through object is needed because the compiler does not allow a direct cast
-            // between two generic parameters.
-            get { return (TValue)(object)Dict[Key]; }
-            set { Dict[Key] = (TDictionaryValue)(object)value; }
+            get { return (TValue)Dict[Key]; }
+            set { Dict[Key] = value; }
         }
 
         private TKey Key { get; }
