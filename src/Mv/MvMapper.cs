@@ -4,7 +4,7 @@ using System.Linq;
 namespace RpgMakerSaveEdit.Mv
 {
 	/// <summary>
-	/// Maps a "red" MV savegame to more meaningful values.
+	/// Maps a read MV savegame to more meaningful values.
 	/// </summary>
 	public class MvMapper
 	{
@@ -27,12 +27,12 @@ namespace RpgMakerSaveEdit.Mv
 			}
 
 			// OfType drops entries that are not objects, such as JSON nulls.
-			var groups = Find<object[]>(graph, "actors", "_data").Value
+			var actors = Find<object[]>(graph, "actors", "_data").Value
 				.OfType<Dictionary<string, object>>();
 
-			foreach (Dictionary<string, object> item in groups)
+			foreach (var actor in actors)
 			{
-				var name = item["_name"] as string;
+				var name = actor["_name"] as string;
 				// Actors without a name get no group and no values.
 				if (string.IsNullOrEmpty(name))
 				{
@@ -43,7 +43,7 @@ namespace RpgMakerSaveEdit.Mv
 
 				// The _exp keys are class ids kept as strings; each becomes one XP value named
 				// after its id.
-				var classXp = (Dictionary<string, object>)item["_exp"];
+				var classXp = (Dictionary<string, object>)actor["_exp"];
 				foreach (var xp in classXp)
 				{
 					if (DictionaryValueProxy.TryCreate<string, int, object>($"Class {xp.Key} XP", xp.Key, classXp, out DictionaryValueProxy<int> xpValue))
@@ -55,7 +55,7 @@ namespace RpgMakerSaveEdit.Mv
 
 				// Bonuses are mapped only when the array has exactly one slot per entry of
 				// RpgStats.Names, so slot i always pairs with name i.
-				if (item.TryGetValueOfType<object[]>("_paramPlus", out var stats) && stats.Length == RpgStats.Names.Length)
+				if (actor.TryGetValueOfType<object[]>("_paramPlus", out var stats) && stats.Length == RpgStats.Names.Length)
 				{
 					for (var i = 0; i < RpgStats.Names.Length; i++)
 					{

@@ -31,7 +31,7 @@ namespace RpgMakerSaveEdit.Mv
 		/// <summary>
 		/// The read-write stream stays open for Save.
 		/// </summary>
-		public static MvSavedGame Create(IFile file)
+		public static new MvSavedGame Create(IFile file)
 		{
 			var stream = file.OpenReadWrite();
 			try
@@ -69,11 +69,11 @@ namespace RpgMakerSaveEdit.Mv
 
 		public override IReadOnlyList<IGameValue<int>> GetItems()
 		{
-			var systemDirectory = this.GetGameDirectory();
+			var gameDirectory = this.GetGameDirectory();
 
-			var items = GetItemNames(systemDirectory.GetFile("www\\data\\Items.json"));
-			var weapons = GetItemNames(systemDirectory.GetFile("www\\data\\Weapons.json"));
-			var armors = GetItemNames(systemDirectory.GetFile("www\\data\\Armors.json"));
+			var items = GetItemNames(gameDirectory.GetFile("www\\data\\Items.json"));
+			var weapons = GetItemNames(gameDirectory.GetFile("www\\data\\Weapons.json"));
+			var armors = GetItemNames(gameDirectory.GetFile("www\\data\\Armors.json"));
 
 			return MvMapper.GetItems(this.Graph, items, weapons, armors);
 		}
@@ -139,7 +139,7 @@ namespace RpgMakerSaveEdit.Mv
 
 		private IDirectory GetGameDirectory()
 		{
-			// Drill down from /save/*_file.rpgsave
+			// Climb up from save\file1.rpgsave
 			return GetGameDirectory(this.File.Directory);
 		}
 
