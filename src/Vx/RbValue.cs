@@ -395,14 +395,14 @@ namespace RpgMakerSaveEdit.Vx
 		/// </summary>
 		private object ReadIVar()
 		{
-			object variables = this.ReadEntry();
-			int instance_variables = this.Reader.ReadInteger();
-			for (int i = 0; i < instance_variables; i++)
+			object value = this.ReadEntry();
+			int variableCount = this.Reader.ReadInteger();
+			for (int i = 0; i < variableCount; i++)
 			{
-				var name = this.ReadEntry();
-				var value = this.ReadEntry();
+				this.ReadEntry(); // Name
+				this.ReadEntry(); // Value
 			}
-			return variables;
+			return value;
 		}
 
 		private object ReadDumpedObject()
@@ -422,8 +422,7 @@ namespace RpgMakerSaveEdit.Vx
 			this.ReadFullSymbol(); // Type
 
 			// Followed by…
-			object user_type = this.ReadEntry();
-			return user_type;
+			return this.ReadEntry();
 		}
 
 		private object ReadCustomSerializedObject()
@@ -431,7 +430,7 @@ namespace RpgMakerSaveEdit.Vx
 			this.ReadFullSymbol(); // Class
 
 			// Followed by…
-			object data = this.ReadEntry();
+			this.ReadEntry();
 			return null;
 		}
 
@@ -469,8 +468,8 @@ namespace RpgMakerSaveEdit.Vx
 		private System.Collections.Generic.KeyValuePair<object, object>[] ReadHashDef()
 		{
 			System.Collections.Generic.KeyValuePair<object, object>[] hash = this.ReadHash(); // Hash
-			// Read only to move the stream past it.
-			object default_value = this.ReadEntry();
+			// The default value is read only to move the stream past it.
+			this.ReadEntry();
 
 			return hash;
 		}
