@@ -80,7 +80,7 @@ namespace RpgMakerSaveEdit
         {
             var items = SavedGame.GetItems();
             var itemTab = CreateTab("Items");
-            var grid = CreateGrid(itemTab, items, true);
+            CreateGrid(itemTab, items, true);
         }
 
         private Control CreateVariablesTabs()

@@ -82,8 +82,8 @@ namespace RpgMakerSaveEdit.Vx
 
 		private string ReadName(BinaryReader binaryReader)
 		{
-			int entrySize = XorInt(binaryReader.ReadInt32());
-			byte[] data = binaryReader.ReadBytes(entrySize);
+			int nameLength = XorInt(binaryReader.ReadInt32());
+			byte[] data = binaryReader.ReadBytes(nameLength);
 
 			this.XorString(data);
 
